@@ -1,0 +1,14 @@
+// Stand-in for the product's model data library: the distributive recursion section of the
+// validation report.
+namespace Belnelia.SupplyChain.PIMS.PimsModelData.PimsTableSubclasses
+{
+    // The pools (columns) and properties (rows) of POOLPROP with their values.
+    public class PimsRptTableDistRecursion : PimsTable
+    {
+        public PimsRptTableDistRecursion(PimsTable poolPropTable)
+            : base("Distributive Recursion", RptData.CopyData(poolPropTable))
+        {
+            RptData.Flag(this, RptData.OrderDistRecursion);
+        }
+    }
+}
