@@ -903,7 +903,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                     Model.LogUtilities();
                     Model.CloseLogFiles();
 
-                    CreateValidationReport(Model);
+                    // The report is built through its delegate, which hands the model on to
+                    // DoneValidationReport once both files are written.
+                    m_ReportDelegate.EndInvoke(m_ReportDelegate.BeginInvoke(Model, DoneValidationReport, Model));
                     pumpMessages(Model);
                 }
 

@@ -27,6 +27,9 @@ namespace PimsReporting
             report.m_page = report.tocPageStart + 1;
             for (int i = 0; i < report.tocCount; i++)
             {
+                // A section the data source has nothing for is left out, page and all.
+                if (dataSource.GetTableDataList(report, report.GetSectionName(i)) == null)
+                    continue;
                 report.WritePageStart(sections);
                 report.WriteSectionTables(report.GetSectionName(i), dataSource, sections);
                 report.WritePageEnd(sections);
@@ -72,6 +75,8 @@ namespace PimsReporting
                 TextReportWriter sections = new TextReportWriter(report);
                 foreach (string name in tableNames)
                 {
+                    if (dataSource.GetTableDataList(report, name) == null)
+                        continue;
                     report.WritePageStart(sections);
                     report.WriteSectionTables(name, dataSource, sections);
                     report.WritePageEnd(sections);
