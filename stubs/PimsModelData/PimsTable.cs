@@ -231,7 +231,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelData.PimsTableSubclasses
         {
         }
 
-        public bool IsDisabled => false;
+        // The host disables a submodel it leaves out of the run.
+        public bool IsDisabled { get; set; }
 
         // A crude unit submodel: CRDDISTL names it, with or without its leading 'S'.
         public bool IsCrudeSubmodel
