@@ -185,7 +185,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelData
         private static IEnumerable<string> SortedFiles(string folder) =>
             Directory.GetFiles(folder, "*.csv").OrderBy(f => f, StringComparer.Ordinal);
 
-        private static DataTable NewData(string name)
+        // A table's layout: ROWNAMES, TEXT, then its value columns.
+        internal static DataTable NewData(string name)
         {
             var data = new DataTable(name);
             data.Columns.Add("ROWNAMES", typeof(string));

@@ -13,7 +13,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelData.PimsTableSubclasses
             PimsBlnCompositeTables = new List<PimsTable>();
             foreach (PimsTableColumn product in tables[0].Columns.ColumnList)
             {
-                if (RptData.IsText(product) || product.Name.ToUpper() == "TEXT")
+                if (RptData.IsText(product))
                 {
                     continue;
                 }

@@ -6,7 +6,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelData.PimsTableSubclasses
     public class PimsRptTableDistRecursion : PimsTable
     {
         public PimsRptTableDistRecursion(PimsTable poolPropTable)
-            : base("Distributive Recursion", RptData.CopyData(poolPropTable))
+            : base("Distributive Recursion", poolPropTable.DataView.Table.Copy())
         {
             RptData.Flag(this, RptData.OrderDistRecursion);
         }

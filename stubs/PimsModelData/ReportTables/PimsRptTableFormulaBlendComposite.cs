@@ -14,8 +14,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelData.PimsTableSubclasses
                 if (table.TableName.ToUpper().StartsWith("FORMULA") && table.Rows.RowList.Count > 0)
                 {
                     int order = RptData.OrderFormulaBlend + PimsFormulaBlnTables.Count;
-                    PimsTable report = new PimsTable("Formula Blend " + table.TableName, RptData.CopyData(table));
-                    PimsFormulaBlnTables.Add(RptData.Flag(report, order));
+                    PimsFormulaBlnTables.Add(RptData.Flag(table.ReplicateTable("Formula Blend " + table.TableName), order));
                 }
             }
         }

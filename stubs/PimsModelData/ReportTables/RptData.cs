@@ -36,9 +36,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelData.PimsTableSubclasses
         // ROWNAMES, TEXT, then value columns of one type.
         internal static DataTable NewData(Type type, params string[] columns)
         {
-            DataTable data = new DataTable();
-            data.Columns.Add("ROWNAMES", typeof(string));
-            data.Columns.Add("TEXT", typeof(string));
+            DataTable data = PimsModel.NewData("");
             foreach (string column in columns)
             {
                 data.Columns.Add(column, type);
@@ -59,11 +57,6 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelData.PimsTableSubclasses
             data.Rows.Add(row);
         }
 
-        internal static object Value(double value)
-        {
-            return value == 1e30 ? null : (object)value;
-        }
-
         // The rows of a table that have a value in the column.
         internal static void AddValueRows(DataTable data, PimsTable table, PimsTableColumn column)
         {
@@ -74,31 +67,6 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelData.PimsTableSubclasses
                     AddRow(data, row.Name, row.Text, row[column]);
                 }
             }
-        }
-
-        // The rows and value columns (numeric or text) of a table.
-        internal static DataTable CopyData(PimsTable table)
-        {
-            DataTable data = NewData(typeof(double));
-            List<PimsTableColumn> columns = new List<PimsTableColumn>();
-            foreach (PimsTableColumn column in table.Columns.ColumnList)
-            {
-                if (column.Name.ToUpper() != "TEXT")
-                {
-                    columns.Add(column);
-                    data.Columns.Add(column.Name, IsText(column) ? typeof(string) : typeof(double));
-                }
-            }
-            foreach (PimsTableRow row in table.Rows)
-            {
-                object[] values = new object[columns.Count];
-                for (int i = 0; i < columns.Count; i++)
-                {
-                    values[i] = IsText(columns[i]) ? (row.XTableRow[columns[i].Name] as string ?? "") : Value(row[columns[i]]);
-                }
-                AddRow(data, row.Name, row.Text, values);
-            }
-            return data;
         }
 
         internal static bool IsText(PimsTableColumn column)
