@@ -33,10 +33,13 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelData
         public int DefaultCounter { get; set; } = 100;
 
         // Starts the counts again for this model, whose folder takes the reported messages; the
-        // suppressions its MSGSUP table sets up come after this.
+        // suppressions its MSGSUP table sets up come after this. A model loaded anew starts its
+        // message file anew; one validated again (e.g. a case after the model) adds to it.
         public void ResetCounters(PimsModel model)
         {
             m_Model = model;
+            if (m_FileCreated.Add(model))
+                File.Delete(model.FullModelPath + MessageFileName);
             NumberOfErrors = 0;
             MessageCounts.Clear();
             m_Seen.Clear();
@@ -49,8 +52,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelData
             m_ShownLimit[messageID.Replace("IDS_", "")] = shown;
         }
 
-        // Marks as suppressed the pending messages past their ID's limit: the MSGSUP count if
-        // MSGSUP names the ID, else DefaultCounter for warnings.
+        // Marks as suppressed the pending warnings past their ID's limit: the MSGSUP count if
+        // MSGSUP names the ID, else DefaultCounter. Errors are never suppressed.
         public void AdjustMessages(bool suppress)
         {
             if (!suppress)
@@ -59,10 +62,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelData
             {
                 m_Seen.TryGetValue(message.MessageID, out int seen);
                 m_Seen[message.MessageID] = ++seen;
-                if (m_ShownLimit.TryGetValue(message.MessageID, out int limit))
-                    message.IsSuppressed = seen > limit;
-                else
-                    message.IsSuppressed = message.MessageColor == (int)MessageSeverityCode.Warning && seen > DefaultCounter;
+                if (!m_ShownLimit.TryGetValue(message.MessageID, out int limit))
+                    limit = DefaultCounter;
+                message.IsSuppressed = message.MessageColor == (int)MessageSeverityCode.Warning && seen > limit;
             }
         }
 
@@ -76,10 +78,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelData
 
             if (!m_Files.TryGetValue(m_Model, out StreamWriter writer))
             {
-                // Created on the model's first report, appended to after it was closed.
-                writer = new StreamWriter(m_Model.FullModelPath + MessageFileName, m_FileCreated.Contains(m_Model)) { AutoFlush = true };
+                // Appended to: ResetCounters removed the file of an earlier load of the model.
+                writer = new StreamWriter(m_Model.FullModelPath + MessageFileName, true) { AutoFlush = true };
                 m_Files[m_Model] = writer;
-                m_FileCreated.Add(m_Model);
             }
             writer.WriteLine(message.ToString());
         }

@@ -23,15 +23,21 @@ namespace PimsReporting
             report.m_anchors.Clear();
             // The sections are written first so the contents can list their anchors; they take
             // the pages after the banner and the contents page.
-            HtmlReportWriter sections = new HtmlReportWriter();
-            report.m_page = report.tocPageStart + 1;
+            // A section the data source has nothing for is left out, page and all, so the last
+            // page follows from the sections that are written.
+            List<string> written = new List<string>();
             for (int i = 0; i < report.tocCount; i++)
             {
-                // A section the data source has nothing for is left out, page and all.
-                if (dataSource.GetTableDataList(report, report.GetSectionName(i)) == null)
-                    continue;
+                if (dataSource.GetTableDataList(report, report.GetSectionName(i)) != null)
+                    written.Add(report.GetSectionName(i));
+            }
+            report.m_lastPage = report.tocPageStart + 1 + written.Count;
+            HtmlReportWriter sections = new HtmlReportWriter();
+            report.m_page = report.tocPageStart + 1;
+            foreach (string name in written)
+            {
                 report.WritePageStart(sections);
-                report.WriteSectionTables(report.GetSectionName(i), dataSource, sections);
+                report.WriteSectionTables(name, dataSource, sections);
                 report.WritePageEnd(sections);
             }
 

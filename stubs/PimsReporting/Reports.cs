@@ -123,8 +123,10 @@ namespace PimsReporting
         protected ResourceManager resManager = ReportStrings.Manager;
         protected int solutionID;
 
-        // Set by ReportGenerator: the page being written, the anchors written so far, the file.
+        // Set by ReportGenerator: the page being written, the last page, the anchors written so
+        // far, the file.
         internal int m_page;
+        internal int m_lastPage;
         internal readonly List<TocItem> m_anchors = new List<TocItem>();
         internal string m_fileName = "";
 
@@ -163,12 +165,11 @@ namespace PimsReporting
 
         protected string GetPageNavigatorString()
         {
-            int lastPage = tocPageStart + 1 + tocCount;
             StringBuilder text = new StringBuilder();
             if (m_page > tocPageStart)
                 text.Append("<a href=\"" + Link("page_" + (m_page - 1)) + "\">Previous</a> ");
             text.Append("<a href=\"" + Link("Contents") + "\">Contents</a>");
-            if (m_page < lastPage)
+            if (m_page < m_lastPage)
                 text.Append(" <a href=\"" + Link("page_" + (m_page + 1)) + "\">Next</a>");
             return text.ToString();
         }

@@ -141,7 +141,8 @@ namespace PimsModelValidation.Tests
         public void Messages_GoToFormOrHostCallbacks_SuppressedOnesToWarningFile()
         {
             using (TestModel tm = new TestModel().Basic()
-                .Table("MSGSUP", "ROWNAMES,TEXT,SHOWN", "W040,,1")
+                .Table("MSGSUP", "ROWNAMES,TEXT,SHOWN", "W040,,1", "E284_1,,0")
+                .Table("SEMPTY", "ROWNAMES,TEXT,C1")
                 .Table("LOCAL/BUY", "ROWNAMES,TEXT,COST", "NAP,Naphtha,50"))
             {
                 const string ans = "*** WARNING W040: Stream ANS is not both produced and consumed.";
@@ -158,6 +159,8 @@ namespace PimsModelValidation.Tests
                 Assert.Contains("formstatus Validation Done", form.Log);
                 Assert.DoesNotContain(host.Log, e => e.StartsWith("form"));
                 Assert.Contains("1 " + ans, host.Log);
+                // MSGSUP limits warnings only: an error it names still reaches the host.
+                Assert.Contains("2 *** ERROR E284_1: Submodel SEMPTY has no rows or no columns.", host.Log);
                 Assert.Contains("blank", host.Log);
                 Assert.Contains("assist W040|" + ans.Substring(18) + "|0|DEFAULT|DEFAULT|DEFAULT|" + Path.GetFileName(tm.Folder), host.Log);
                 Assert.DoesNotContain(form.Log.Concat(host.Log), e => e.Contains("LPG is not"));

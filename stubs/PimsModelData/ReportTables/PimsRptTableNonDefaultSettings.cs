@@ -19,7 +19,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelData.PimsTableSubclasses
             DataTable data = RptData.NewData(typeof(string), "VALUE");
             foreach (KeyValuePair<string, string> setting in settings)
             {
-                RptData.AddRow(data, setting.Key, "", setting.Value ?? "");
+                // The name goes in TEXT too, as the text report prints ROWNAMES 8 characters wide.
+                RptData.AddRow(data, setting.Key, setting.Key, setting.Value ?? "");
             }
             return data;
         }
