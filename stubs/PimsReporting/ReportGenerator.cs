@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 
@@ -21,17 +22,10 @@ namespace PimsReporting
         {
             report.m_fileName = Path.GetFullPath(path + reportName + ".html");
             report.m_anchors.Clear();
+            List<string> written = SectionsWithData(report, dataSource, Enumerable.Range(0, report.tocCount).Select(report.GetSectionName));
+            report.m_lastPage = report.tocPageStart + 1 + written.Count;
             // The sections are written first so the contents can list their anchors; they take
             // the pages after the banner and the contents page.
-            // A section the data source has nothing for is left out, page and all, so the last
-            // page follows from the sections that are written.
-            List<string> written = new List<string>();
-            for (int i = 0; i < report.tocCount; i++)
-            {
-                if (dataSource.GetTableDataList(report, report.GetSectionName(i)) != null)
-                    written.Add(report.GetSectionName(i));
-            }
-            report.m_lastPage = report.tocPageStart + 1 + written.Count;
             HtmlReportWriter sections = new HtmlReportWriter();
             report.m_page = report.tocPageStart + 1;
             foreach (string name in written)
@@ -61,6 +55,12 @@ namespace PimsReporting
             File.WriteAllText(report.m_fileName, doc.ToString());
         }
 
+        // The sections the data source has tables for: the others are left out, page and all.
+        private static List<string> SectionsWithData(IPimsTableReport report, PimsTableReportDataSrc dataSource, IEnumerable<string> names)
+        {
+            return names.Where(name => dataSource.GetTableDataList(report, name) != null).ToList();
+        }
+
         /// <summary>Writes the file report.FormReportSectionFile("") names: the banner page, the
         /// contents pages, then one section per table name, each section on new pages.</summary>
         public void CreateValidationTextReport(string path, string reportName, TextTableReport report, PimsTableReportDataSrc dataSource, List<string> tableNames)
@@ -70,6 +70,7 @@ namespace PimsReporting
             report.WriteBannerPage(banner);
             report.WritePageEnd(banner);
             int contentsPage = report.GetCurrentPage();
+            List<string> written = SectionsWithData(report, dataSource, tableNames);
 
             // The contents list the anchors the sections write, and the sections' pages depend on
             // how many pages the contents take, so both are written again until that count holds.
@@ -79,10 +80,8 @@ namespace PimsReporting
                 report.m_anchors.Clear();
                 report.StartPaging(contentsPage + contentsPages);
                 TextReportWriter sections = new TextReportWriter(report);
-                foreach (string name in tableNames)
+                foreach (string name in written)
                 {
-                    if (dataSource.GetTableDataList(report, name) == null)
-                        continue;
                     report.WritePageStart(sections);
                     report.WriteSectionTables(name, dataSource, sections);
                     report.WritePageEnd(sections);
