@@ -167,7 +167,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             htmlWriter.WriteString("<p><table align=center border=1 cellpadding=7 cellspacing=0>");
             htmlWriter.WriteString("<tr><td>");
 
-            htmlWriter.WriteString("<h1><p align=center>" + PimsTitle + "<h1>");
+            htmlWriter.WriteString("<h1><p align=center>" + PimsTitle + "</h1>");
 
             htmlWriter.WriteString("<h3><p align=center>" + resManager.GetString("IDS_MODEL_SYSTEM") + "<br><br></h3>");
 

@@ -62,8 +62,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
         {
             m_PimsModel = model;
             pTempTables = tempTables;
-            // A failure in any step is swallowed, and the steps after it are not run. Sections
-            // added before the failure stay in the collection until Dispose removes them.
+            // A failure in any step is thrown to the caller, and the steps after it are not run.
             try
             {
                 // The derived sections are added first, so that AddPrintTabs can then look up
@@ -72,9 +71,6 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                 AddPrintTabs();
                 AddBlnXXX();
                 AddSubmodelTables();
-            }
-            catch
-            {
             }
             finally
             {
@@ -268,7 +264,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                 rowColumnsNumNoText++;
 
                 // Important -  everything must contains the primary key
-                if (rowColumnsNum >= pageColumnsNum || rowColumnsNumNoText == totalColumnsNum)
+                // The last page is found by the loop index: a skipped TEXT column is not counted
+                // in rowColumnsNumNoText.
+                if (rowColumnsNum >= pageColumnsNum || i == totalColumnsNum - 1)
                 {
                     tableData = pimsReport.CreateTableData(fixPositionColumnSpec);
                     tableData.Title = pimsTable.TableName;
@@ -561,7 +559,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                 rowColumnsNumNoText++;
 
                 // Important -  everything must contains the primary key
-                if (rowColumnsNum >= pageColumnsNum || rowColumnsNumNoText == totalColumnsNum)
+                // The last page is found by the loop index: a skipped TEXT column is not counted
+                // in rowColumnsNumNoText.
+                if (rowColumnsNum >= pageColumnsNum || i == totalColumnsNum - 1)
                 {
                     tableData = pimsReport.CreateTableData(fixPositionColumnSpec);
                     tableData.Title = pimsTable.TableName;
@@ -836,7 +836,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             if (m_RecursedPropertyRangesTable != null)
             {
                 pTempTables.Remove(m_RecursedPropertyRangesTable);
-                m_DistributiveRecursionTable = null;
+                m_RecursedPropertyRangesTable = null;
             }
         }
 
@@ -1087,10 +1087,6 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
 				m_bDisposed = true;
 				GC.SuppressFinalize(this);
 			}
-			else
-			{
-                RemoveNonTableReportSection();
-			}
 
         }
 
@@ -1102,7 +1098,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
 
 		~ValidationModelTablesDataSrc()
 		{
-			// If Dispose was never called, the finalizer still removes the derived sections.
+			// If Dispose was never called, the derived sections stay: the finalizer thread must not
+			// change the table collection that other threads use.
 			Dispose(false);
 		}
 		#endregion Dispose()

@@ -1121,6 +1121,13 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                 // let user know that there is problem in Crude_###.xls generation
                 string exceptionMsg;
 
+                // The failed writer is released first, so that the retry can open the file again.
+                if (ew != null)
+                {
+                    ew.Dispose();
+                    ew = null;
+                }
+
                 if (!bSecondTry)
                 {
                     exceptionMsg = "Please close the file, then click OK to try again.";
@@ -1133,12 +1140,6 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                     exceptionMsg = "This file cannot be created.";
                     MessageBox.Show(e.Message + "\r\n" + exceptionMsg, "PIMS");
                 }
-
-                if (ew != null)
-                {
-                    ew.Dispose();
-                    ew = null;
-                }                
             }
         }
 
@@ -1402,7 +1403,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
         private void CreateValidationReport(PimsModel model)
         {
             ReportGenerator reportGen = null; ;
-            PimsSolutionInfo pimsSolutionInfo = null;
+            PimsSolutionInfo pimsSolutionInfo = new PimsSolutionInfo();
             ValidationHtmlReport validationHTMLReport = null;
             ValidationTextReport validationTextReport = null;
             PimsTableCollection allModelPimsTables = null;

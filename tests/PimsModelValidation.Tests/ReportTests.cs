@@ -104,8 +104,9 @@ namespace PimsModelValidation.Tests
         [Fact]
         public void DataSource_PrefersHtmlPagesColumnsAndFormatsValues()
         {
+            // A's column Text is left out, as TEXT is, and the rest still fill their pages.
             using (TestModel tm = new TestModel()
-                .Table("A", "ROWNAMES,TEXT,V1,V2,V3,V4", "R1,Row one,1.5,,2,3")
+                .Table("A", "ROWNAMES,TEXT,Text,V1,V2,V3,V4", "R1,Row one,note,1.5,,2,3")
                 .Table("PRNTABS", "ROWNAMES,TEXT", "A,"))
             {
                 PimsModel model = tm.Load();
