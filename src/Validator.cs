@@ -1403,7 +1403,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
         private void CreateValidationReport(PimsModel model)
         {
             ReportGenerator reportGen = null; ;
-            PimsSolutionInfo pimsSolutionInfo = new PimsSolutionInfo();
+            PimsSolutionInfo pimsSolutionInfo = null;
             ValidationHtmlReport validationHTMLReport = null;
             ValidationTextReport validationTextReport = null;
             PimsTableCollection allModelPimsTables = null;
@@ -1423,12 +1423,13 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                 cntModelTables1 = allModelPimsTables.ToList().Count;
                 //--------------------------------------------------------------------------------------------
 
+                // The solution info is made before the data source, which is handed it.
+                if (pimsSolutionInfo == null)
+                    pimsSolutionInfo = new PimsSolutionInfo();
                 using (var allModelTablesDS = new ValidationModelTablesDataSrc(model, new List<PimsSolutionInfo>() { pimsSolutionInfo }, allModelPimsTables))
                 {
                     if (reportGen == null)
                         reportGen = new ReportGenerator(User);
-                    if (pimsSolutionInfo == null)
-                        pimsSolutionInfo = new PimsSolutionInfo();
 
 
 
