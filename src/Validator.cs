@@ -14,15 +14,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
 {
     public class Validator
     {
-#region "retained for staging"
         public FileStream validationStrmFile = null;
         public StreamWriter validationStrm = null;
         public FileStream warnStrmFile = null;
         public StreamWriter warnStrm = null;
 
         private Apps user;
-
-#endregion
 
         #region "Pims Delegates"
         private delegate void ValidationReportDelg(PimsModel pimsModel);
@@ -161,8 +158,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                 // period named ".".
                 if (!Model.IsPeriodic)     // no periods loaded, add a single default period
                 {
-                    PimsPeriod per;
-                    per = Model.Tags.AddPeriod(".", null);
+                    Model.Tags.AddPeriod(".", null);
                 }
 
                 if (Model.MainModel.ApplyPenaltyBreakers == true)
@@ -285,7 +281,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                     PimsTableThirdNorm mSup;
 
                     mSup = (PimsTableThirdNorm)Model.GetTable("MSGSUP");
-                    ((PimsTable)mSup).SetupPimsSession();
+                    mSup.SetupPimsSession();
                 }
 
                 if (Model.HaveTable("REPORT"))
@@ -293,7 +289,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                     PimsTableREPORT report;
 
                     report = (PimsTableREPORT)Model.REPORT;
-                    ((PimsTable)report).SetupPimsSession();
+                    report.SetupPimsSession();
                 }
 
 
@@ -830,7 +826,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                 {
                     // W040 is raised when a material is only produced or only consumed. A material
                     // with no usage at all is not reported.
-                    if (mtl.TagMap[(int)DateType.MaxMaxUsage] != MaterialUsage.BothRoleUsage && (int)mtl.TagMap[(int)DateType.MaxMaxUsage] != (int)MaterialUsage.None)
+                    if (mtl.TagMap[(int)DateType.MaxMaxUsage] != MaterialUsage.BothRoleUsage && mtl.TagMap[(int)DateType.MaxMaxUsage] != MaterialUsage.None)
                     {
                         PimsMessage msg = new PimsMessage("IDS_W040", new string[0], "", "", "Stream", mtl.Name);
                         PimsSession.Singleton.PimsMessages.Add(msg);
@@ -912,7 +908,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                 if (Model.Settings.DoCrudeXLS == true)          // generate crude XLS or not
                 {
                     statusMessage("Generating Crude XLS files ...");
-                    CreateCrudeXls(Model, ((PimsModel)Model.MainModel).Tags.Cases(Model.MainModel.CurrentCase));
+                    CreateCrudeXls(Model, Model.MainModel.Tags.Cases(Model.MainModel.CurrentCase));
                 }
 
                 // if we've gotten as far as a call for generate, the model is validated to the point that
@@ -965,7 +961,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
 
                     ed = DateTime.Now;
                     logMessage("Validation End: " + ed);
-                    ts = (TimeSpan)ed.Subtract(st);
+                    ts = ed.Subtract(st);
                     // The elapsed time is shown as hours:mm:ss, so 1 h 5 min 9 s shows as 1:05:09.
                     logMessage("Validation Time: " + ts.Hours + ":" + ts.Minutes.ToString().PadLeft(2, '0') + ":" + ts.Seconds.ToString().PadLeft(2, '0'));
                 }
@@ -1199,12 +1195,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
 
 
             //Print out all the tables in the model now.
-            int idx = 0;
             foreach (PimsTable PT in Model.Tables)
             {
 
                 PT.PrintValidation(validationStrm);
-                idx++;
             }
 
             CloseValidationFile();
@@ -1275,12 +1269,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                             if (pm.MessageID == "W753")
                             {
                                 {
-                                    string strDummy;
+                                    string strMessageText;
                                     int pos;
 
-                                    strDummy = pm.ToString();
-                                    pos = strDummy.IndexOf("for ");
-                                    warnListMessages.Add(strDummy.Substring(pos + 4, 4), pm.ToString());
+                                    strMessageText = pm.ToString();
+                                    pos = strMessageText.IndexOf("for ");
+                                    warnListMessages.Add(strMessageText.Substring(pos + 4, 4), pm.ToString());
                                 }
                                 continue;
                             }
@@ -1402,7 +1396,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
         /// </summary>
         private void CreateValidationReport(PimsModel model)
         {
-            ReportGenerator reportGen = null; ;
+            ReportGenerator reportGen = null;
             PimsSolutionInfo pimsSolutionInfo = null;
             ValidationHtmlReport validationHTMLReport = null;
             ValidationTextReport validationTextReport = null;
@@ -1411,8 +1405,8 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             try
             {
                 allModelPimsTables = new PimsTableCollection();
-                foreach (PimsTable model1 in model.Tables)
-                    allModelPimsTables.Add(model.GetTable(model1.TableName));
+                foreach (PimsTable table in model.Tables)
+                    allModelPimsTables.Add(model.GetTable(table.TableName));
 
                 //--------------------- Just to make sure we did not miss any Pims model tables           
                 int cntModelTables1;
@@ -1700,12 +1694,6 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
 
                     if (startExePos >= 0 && endExePos >= 0)
                     {
-                        char tmp1;
-                        char tmp2;
-
-                        tmp1 = commandStr[startExePos];
-                        tmp2 = commandStr[endExePos];
-
                         commandStr = commandStr.Substring(startExePos, endExePos);
                     }
                     int exeIndex = commandStr.ToUpper().IndexOf(".EXE");
