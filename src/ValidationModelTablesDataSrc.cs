@@ -173,7 +173,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             string rowNameWidth ;
             string columnWidth ;
 
-            string firstColumnWidth = (pimsTable.IsVertical) ? "10%": "10%";
+            string otherColumnWidth = (pimsTable.IsVertical) ? "10%": "10%";
             // ExtendedTags fixes each page at 8 columns and widens the name column and the second
             // column. Otherwise the table's own ColumnPerPage decides the page width.
             if (m_PimsModel.Settings.ExtendedTags == true )
@@ -198,7 +198,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             columnWidths[1] = columnWidth;
             for (int i = 2; i < pageColumnsNum; i++)
             {
-                columnWidths[i] = firstColumnWidth;
+                columnWidths[i] = otherColumnWidth;
             }
 
             string title = Helper.GetValidationreportTitle(pimsTable.ValidationReportGroupOrder);
@@ -308,7 +308,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                     }
                     else
                         row.AddHeads(header, cellAlignment, columnWidths);
-                    foreach (PimsTableRow rowNamesInTable in pimsTable.Rows)
+                    foreach (PimsTableRow pimsTableRow in pimsTable.Rows)
                     {
                         row = tableData.AddRow();
                         for (int colIndex = 0; colIndex < rowColumnsNum; colIndex++)
@@ -316,12 +316,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                             cell = row.AddCell();
                             if (colIndex == 0)
                             {
-                                cell.Text = rowNamesInTable.Name;
+                                cell.Text = pimsTableRow.Name;
                                 cell.Align = CellAlignment.Left;
                             }
                             else if (colIndex == pimsTable.TextColPosition && pimsTable.HasTextColumn)
                             {
-                                cell.Text = rowNamesInTable.Text;
+                                cell.Text = pimsTableRow.Text;
                                 cell.Align = CellAlignment.Left;
                             }
                             else
@@ -332,19 +332,19 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                                     // A primitive value equal to 1e+30 prints as an empty cell.
                                     // Other values use format "F" with the report's number format
                                     // set to 4 decimals.
-                                    if (rowNamesInTable[column] == 1e+30)
+                                    if (pimsTableRow[column] == 1e+30)
                                     {
                                         cell.Text = "";
                                     }
                                     else
                                     {
-                                        cell.Text = rowNamesInTable[column].ToString("F", numberFormat);
+                                        cell.Text = pimsTableRow[column].ToString("F", numberFormat);
                                     }
                                     cell.Align = CellAlignment.Right;
                                 }
                                 else if (column.ColumnDataType == typeof(string))
                                 {
-                                    cell.Text = rowNamesInTable.XTableRow[column.Name] as string;
+                                    cell.Text = pimsTableRow.XTableRow[column.Name] as string;
                                     cell.Align = CellAlignment.Left;
                                     // A table-wide DataCellAlignment overrides any per-position
                                     // alignment. The per-position map applies only when no
@@ -370,9 +370,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                                     // The same 1e+30 blank rule applies to non-string,
                                     // non-primitive columns, which print with their default
                                     // ToString.
-                                    if (rowNamesInTable[column] != 1e+30)
+                                    if (pimsTableRow[column] != 1e+30)
                                     {
-                                        cell.Text = rowNamesInTable[column].ToString();
+                                        cell.Text = pimsTableRow[column].ToString();
                                     }
                                     else
                                     {
@@ -470,7 +470,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             string rowNameWidth;
             string columnWidth;
 
-            string firstColumnWidth = (pimsTable.IsVertical) ? "10%" : "10%";
+            string otherColumnWidth = (pimsTable.IsVertical) ? "10%" : "10%";
             if (m_PimsModel.Settings.ExtendedTags == true)
             {
                 pageColumnsNum = 8;
@@ -493,7 +493,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             columnWidths[1] = columnWidth;
             for (int i = 2; i < pageColumnsNum; i++)
             {
-                columnWidths[i] = firstColumnWidth;
+                columnWidths[i] = otherColumnWidth;
             }
 
             string title = Helper.GetValidationreportTitle(pimsTable.ValidationReportGroupOrder);
@@ -512,10 +512,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             fixPositionColumnSpec[0] = new FixPositionColumnSpec(1, 8);
             fixPositionColumnSpec[1] = new FixPositionColumnSpec(12, 26);
             // The 12-character step is the 11-character width plus one separating space.
-            int rowIndex = 40;
+            int columnStartPos = 40;
             for (int i = 0; i < header.Length - 2; i++)
             {
-                fixPositionColumnSpec[2 + i] = new FixPositionColumnSpec(rowIndex + (i * 12), 11);
+                fixPositionColumnSpec[2 + i] = new FixPositionColumnSpec(columnStartPos + (i * 12), 11);
             }
 
             rowColumnsNum = 0;
@@ -599,7 +599,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                     }
                     else
                         row.AddHeads(header, cellAlignment, columnWidths);
-                    foreach (PimsTableRow rowNamesInTable in pimsTable.Rows)
+                    foreach (PimsTableRow pimsTableRow in pimsTable.Rows)
                     {
                         row = tableData.AddRow();
                         for (int colIndex = 0; colIndex < rowColumnsNum; colIndex++)
@@ -607,12 +607,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                             cell = row.AddCell();
                             if (colIndex == 0)
                             {
-                                cell.Text = rowNamesInTable.Name;
+                                cell.Text = pimsTableRow.Name;
                                 cell.Align = CellAlignment.Left;
                             }
                             else if (colIndex == pimsTable.TextColPosition && pimsTable.HasTextColumn)
                             {
-                                cell.Text = rowNamesInTable.Text;
+                                cell.Text = pimsTableRow.Text;
                                 cell.Align = CellAlignment.Left;
                             }
                             else
@@ -622,19 +622,19 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                                 {
                                     // Values equal to 1e+30 print blank; others print with 4
                                     // decimals.
-                                    if (rowNamesInTable[column] == 1e+30)
+                                    if (pimsTableRow[column] == 1e+30)
                                     {
                                         cell.Text = "";
                                     }
                                     else
                                     {
-                                        cell.Text = rowNamesInTable[column].ToString("F", numberFormat);
+                                        cell.Text = pimsTableRow[column].ToString("F", numberFormat);
                                     }
                                     cell.Align = CellAlignment.Right;
                                 }
                                 else if (column.ColumnDataType == typeof(string))
                                 {
-                                    cell.Text = rowNamesInTable.XTableRow[column.Name] as string;
+                                    cell.Text = pimsTableRow.XTableRow[column.Name] as string;
                                     cell.Align = CellAlignment.Left;
                                     if (pimsTable.DataCellAlignment.HasValue)
                                     {
@@ -654,9 +654,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                                 }
                                 else
                                 {
-                                    if (rowNamesInTable[column] != 1e+30)
+                                    if (pimsTableRow[column] != 1e+30)
                                     {
-                                        cell.Text = rowNamesInTable[column].ToString();
+                                        cell.Text = pimsTableRow[column].ToString();
                                     }
                                     else
                                     {
@@ -845,7 +845,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             // The disposition map is built against a separate text report over the same table
             // collection, paged at 52 lines per printer page.
             ValidationTextReport subReport = new ValidationTextReport(m_PimsModel, (new PimsReporting.PimsSolutionInfo()), pTempTables);
-            ((PagingTableReport)subReport).LinesPerPrinterPage = 52;
+            subReport.LinesPerPrinterPage = 52;
             PimsRptTableStreamDisp streamDispositionMapTable = new PimsRptTableStreamDisp(m_PimsModel, subReport);
             if (streamDispositionMapTable != null)
             {
@@ -868,7 +868,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             // The utility map uses its own sub-report with the same 52-line paging as the stream
             // map.
             ValidationTextReport subReport = new ValidationTextReport(m_PimsModel, (new PimsReporting.PimsSolutionInfo()), pTempTables);
-            ((PagingTableReport)subReport).LinesPerPrinterPage = 52;
+            subReport.LinesPerPrinterPage = 52;
             PimsRptTableUtilityDisp utilityDispositionMapTable = new PimsRptTableUtilityDisp(m_PimsModel, subReport);
             if (utilityDispositionMapTable != null)
             {
@@ -1011,12 +1011,12 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
 
         private void AddFormulaBlend()
         {
-            PimsRptTableFormulaBlendComposite fomulaBlend = new PimsRptTableFormulaBlendComposite(m_PimsModel);
-            if (fomulaBlend != null)
+            PimsRptTableFormulaBlendComposite formulaBlend = new PimsRptTableFormulaBlendComposite(m_PimsModel);
+            if (formulaBlend != null)
             {
                 // The list is kept so RemoveFormulaBlend can take exactly these tables back out of
                 // the shared collection.
-                m_FormulaBlendTables = fomulaBlend.PimsFormulaBlnTables;
+                m_FormulaBlendTables = formulaBlend.PimsFormulaBlnTables;
                 if (m_FormulaBlendTables != null)
                 {
                     foreach (PimsTable pimsTable in m_FormulaBlendTables)
@@ -1041,7 +1041,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             }
         }
 
-        #region Properities
+        #region Properties
         /// <summary>
         /// Selects HTML output in GetTableDataList. It takes precedence over TextData.
         /// </summary>
@@ -1070,14 +1070,13 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                 m_bTextData = value;
             }
         }
-        #endregion Properities
+        #endregion Properties
 
 
         #region Dispose()
 		/// <summary>
-		/// Both the explicit and the finalizer path remove the derived sections from the shared
-		/// collection and re-sort it by name. Only the explicit path marks the object disposed and
-		/// suppresses finalization.
+		/// Only the explicit path removes the derived sections from the shared collection, re-sorts
+		/// it by name, marks the object disposed and suppresses finalization.
 		/// </summary>
 		private void Dispose(Boolean dispose)
 		{
