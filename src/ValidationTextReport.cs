@@ -43,7 +43,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             // Tables whose group order maps to an empty title are counted apart from titled ones.
             // Both counts end up in the contents total, so every collected table adds exactly one
             // entry.
-            int cntRules = 0;
+            int otherlines = 0;
             if (this.m_PimsModel != null)
             {
                 foreach (var tbl in temptables)
@@ -52,14 +52,14 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                     {
                         // A non-empty title from the group order makes the table a titled contents
                         // entry. For example, three titled tables and two untitled ones give
-                        // TOCCount 3 and cntRules 2.
+                        // TOCCount 3 and otherlines 2.
                         if(Helper.GetValidationreportTitle(tbl.ValidationReportGroupOrder) != string.Empty)
                         {
                             TOCCount += 1;
                         }
                         else
                         {
-                            cntRules++;
+                            otherlines++;
                         }
                         pTempTables.Add(tbl);
                     }
@@ -67,7 +67,7 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                 // The total goes into the base field tocCount through SetTOCCount. TOCCount keeps
                 // only the titled count, so with the example above tocCount is 5 and TOCCount
                 // stays 3.
-                SetTOCCount(this.TOCCount + cntRules);
+                SetTOCCount(this.TOCCount + otherlines);
             }
         }
 
@@ -154,9 +154,9 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
                     return;
                 if (tbDatalist.IsFormatedNeeded)
                     tbDatalist = this.FormatTableList(tbDatalist);
-                foreach (FixPositionTableData PimsTableData_loopVariable in tbDatalist)
+                foreach (FixPositionTableData listedTableData in tbDatalist)
                 {
-                    tableData = PimsTableData_loopVariable;
+                    tableData = listedTableData;
                     textWriter.WriteSingleLine(" ");
                     // Spanned rows are rewritten first, so the column positions used below match
                     // the cells as they are laid out.
@@ -845,11 +845,11 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             textWriter.WriteString(' ', 30);
             textWriter.WriteString('|', 1);
             textWriter.WriteString(' ', 29);
-            string VersionStr = GetPimsVersion();
-            textWriter.WriteString("Version " + VersionStr);
+            string bannerText = GetPimsVersion();
+            textWriter.WriteString("Version " + bannerText);
             // "Version " takes 8 characters, so 29 + 8 + len + (33 - len) = 70, which keeps the
             // frame aligned for any version string of up to 33 characters.
-            textWriter.WriteString(' ', 33 - VersionStr.Length);
+            textWriter.WriteString(' ', 33 - bannerText.Length);
             textWriter.WriteString('|', 1);
             textWriter.WriteLineTerminator();
             for (int idx = 0; idx < 2; idx++)
@@ -863,17 +863,17 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             textWriter.WriteString(' ', 30);
             textWriter.WriteString('|', 1);
             textWriter.WriteString(' ', 15);
-            VersionStr = Copyright;
-            textWriter.WriteString(VersionStr);
-            textWriter.WriteString(' ', 55 - VersionStr.Length);
+            bannerText = Copyright;
+            textWriter.WriteString(bannerText);
+            textWriter.WriteString(' ', 55 - bannerText.Length);
             textWriter.WriteString('|', 1);
             textWriter.WriteLineTerminator();
             textWriter.WriteString(' ', 30);
             textWriter.WriteString('|', 1);
             textWriter.WriteString(' ', 15);
-            VersionStr = "All rights reserved and for internal use only";
-            textWriter.WriteString(VersionStr);
-            textWriter.WriteString(' ', 55 - VersionStr.Length);
+            bannerText = "All rights reserved and for internal use only";
+            textWriter.WriteString(bannerText);
+            textWriter.WriteString(' ', 55 - bannerText.Length);
             textWriter.WriteString('|', 1);
             textWriter.WriteLineTerminator();
             textWriter.WriteString(' ', 30);
@@ -895,10 +895,10 @@ namespace Belnelia.SupplyChain.PIMS.PimsModelValidation
             textWriter.WriteSingleLine("");
             textWriter.WriteSingleLine("");
             textWriter.WriteString(' ', 39);
-            VersionStr = GetTitleText();
+            bannerText = GetTitleText();
             // The title is letter-spaced, with a space after every character, so its printed width
             // is twice its length.
-            char[] chars = VersionStr.ToCharArray();
+            char[] chars = bannerText.ToCharArray();
             {
                 for (int idx = 0; idx < chars.Length; idx++)
                 {
